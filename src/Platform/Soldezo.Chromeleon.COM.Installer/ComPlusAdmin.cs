@@ -1,0 +1,53 @@
+namespace Soldezo.Chromeleon.COM.Installer
+{
+  using System;
+  using System.Security.Principal;
+
+  internal class ComPlusAdmin
+  {
+    private dynamic catalog;
+    private dynamic apps;
+
+    public ComPlusAdmin()
+    {
+      catalog = Activator.CreateInstance(Type.GetTypeFromProgID("COMAdmin.COMAdminCatalog"));
+      apps = catalog.GetCollection("Applications");
+      apps.Populate();
+    }
+
+    public void CreateApplication(string appName, string componentName)
+    {
+      var app = apps.Add();
+
+      app.Value["Name"] = appName;
+      apps.SaveChanges();
+
+      var roles = apps.GetCollection("Roles", app.Key);
+      roles.Populate();
+      var creatorOwnerRole = roles.Add();
+      creatorOwnerRole.Value["Name"] = "CreatorOwner";
+      roles.SaveChanges();
+
+      var users = roles.GetCollection("UsersInRole", creatorOwnerRole.Key);
+      users.Populate();
+      var systemUser = users.Add();
+      systemUser.Value["User"] = WindowsIdentity.GetCurrent().Name;
+      users.SaveChanges();
+      catalog.ImportComponent(appName, componentName);
+    }
+
+    public void DeleteApplication(string appName)
+    {
+      for (int i = 0; (bool)(i < apps.Count); i++)
+      {
+        var app = apps.Item(i);
+        if ((bool)(app.Name.ToString() == appName))
+        {
+          apps.Remove(i);
+          apps.SaveChanges();
+          break;
+        }
+      }
+    }
+  }
+}
