@@ -10,7 +10,7 @@ namespace Soldezo.Chromeleon.COM.Installer
 
     public ComPlusAdmin()
     {
-      catalog = Activator.CreateInstance(Type.GetTypeFromProgID("COMAdmin.COMAdminCatalog"));
+      catalog = Activator.CreateInstance(Type.GetType("COMAdmin.COMAdminCatalog, COMAdmin") ?? Type.GetTypeFromProgID("COMAdmin.COMAdminCatalog"));
       apps = catalog.GetCollection("Applications");
       apps.Populate();
     }
