@@ -36,12 +36,12 @@ namespace COMAdmin
     {
         private readonly string path;
 
-        public CatalogCollection(string path)
+        internal CatalogCollection(string path)
         {
             this.path = path;
         }
 
-        public List<CatalogObject> Objects { get; private set; } = new List<CatalogObject>();
+        internal List<CatalogObject> Objects { get; private set; } = new List<CatalogObject>();
 
         public int Count => Objects.Count;
 
