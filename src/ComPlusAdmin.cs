@@ -38,10 +38,10 @@ namespace Soldezo.Chromeleon.COM.Installer
 
     public void DeleteApplication(string appName)
     {
-      for (int i = 0; (bool)(i < apps.Count); i++)
+      for (int i = 0; i < apps.Count; i++)
       {
         var app = apps.Item(i);
-        if ((bool)(app.Name.ToString() == appName))
+        if (app.Name.ToString() == appName)
         {
           apps.Remove(i);
           apps.SaveChanges();
