@@ -12,9 +12,7 @@ namespace Soldezo.Chromeleon.COM.Installer
 
             process.StartInfo.Arguments = "\"" + dllPath + "\" /codebase";
 
-            var result = RunProcess(process);
-
-            return result;
+            return RunProcess(process);
         }
 
         public int Unregister(string dllPath)
@@ -23,9 +21,7 @@ namespace Soldezo.Chromeleon.COM.Installer
 
             process.StartInfo.Arguments = "\"" + dllPath + "\" /unregister";
 
-            var result = RunProcess(process);
-
-            return result;
+            return RunProcess(process);
         }
 
         private Process CreateProcess()
