@@ -30,8 +30,8 @@ namespace Soldezo.Chromeleon.COM.Installer
 
       var users = roles.GetCollection("UsersInRole", creatorOwnerRole.Key);
       users.Populate();
-      var systemUser = users.Add();
-      systemUser.Value["User"] = WindowsIdentity.GetCurrent().Name;
+      var currentUser = users.Add();
+      currentUser.Value["User"] = WindowsIdentity.GetCurrent().Name;
       users.SaveChanges();
       catalog.ImportComponent(appName, componentName);
     }
