@@ -20,7 +20,7 @@ namespace Soldezo.Chromeleon.COM.Installer
                 //Create helper classes
                 Console.Write("Creating helper classes...");
                 var extractor = new ResourceExtractor();
-                var compplus = new ComPlusAdmin();
+                var complus = new ComPlusAdmin();
                 var regasm = new RegAsm();
                 Console.WriteLine(" done.");
 
@@ -34,7 +34,7 @@ namespace Soldezo.Chromeleon.COM.Installer
 
                 //Delete existing COM+ application
                 Console.Write("Deleting old COM+ application...");
-                compplus.DeleteApplication("SoldezoChromeleonIntegration");
+                complus.DeleteApplication("SoldezoChromeleonIntegration");
                 Console.WriteLine(" done.");
 
                 //Uninstall the old DLL
@@ -49,7 +49,7 @@ namespace Soldezo.Chromeleon.COM.Installer
                 Console.WriteLine(" done. Process exit code: {0}", result);
 
                 Console.Write("Creating new COM+ application...");
-                compplus.CreateApplication("SoldezoChromeleonIntegration", "Soldezo.Chromeleon.COM.ChromeleonWrapper");
+                complus.CreateApplication("SoldezoChromeleonIntegration", "Soldezo.Chromeleon.COM.ChromeleonWrapper");
                 Console.WriteLine(" done.");
                 Console.WriteLine();
                 Console.WriteLine();
